@@ -16,9 +16,9 @@ namespace Britetec.Utilities
             if (!Directory.Exists(Strings.UpdaterDirectory)) return new List<string>();
 
             var directories = Directory.GetDirectories(Strings.UpdaterDirectory)
-                .Where(directory => File.Exists($"{Strings.UpdaterDirectory}{directory.Split('\\').Last()}\\{"Computer.txt"}")).ToList();
+                .Where(directory => File.Exists($"{Strings.UpdaterDirectory}{Path.GetFileName(directory)}\\{"Computer.txt"}")).ToList();
 
-            return directories.Select(d => d.Split('\\').Last()).ToList();
+            return directories.Select(d => Path.GetFileName(d)).ToList();
         }
 
         public static List<BritetecAssembly> GetAssemblies(string locationId)
