@@ -94,7 +94,7 @@ namespace Britetec.Utilities
 
             foreach(var file in files)
             {
-                var update = updates.FirstOrDefault(u => u.DownloadUrl.Split('/').Last().Equals(file.Split('\\').Last()));
+                var update = updates.FirstOrDefault(u => u.DownloadUrl.Split('/').Last().Equals(Path.GetFileName(file)));
 
                 if (update == null)
                 {
