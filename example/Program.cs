@@ -19,10 +19,11 @@ namespace Britetec.Utilities.Example
             var settings = new UpdaterSettings().Settings;
             Console.WriteLine($"Auto update: {settings.AutoUpdate}");
 
-            foreach (var log in VtsService.ReportSystemVersion(FileHelper.GetLocationIds()))
+            var locationIds = FileHelper.GetLocationIds();
+            foreach (var log in VtsService.ReportSystemVersion(locationIds))
                 Console.WriteLine($"{log.Key}: transaction log {log.Value.TransactionLogId}");
 
-            foreach (var locationId in FileHelper.GetLocationIds())
+            foreach (var locationId in locationIds)
             {
                 var updates = UpdateHelper.CheckForUpdates(locationId, FileHelper.GetAssemblies(locationId));
                 if (updates == null) continue;
