@@ -91,7 +91,7 @@ namespace Britetec.Utilities
 
         public void WriteLog(Exception ex, Verbosity verbosity = Verbosity.Info)
         {
-            WriteLog(string.Format("Exception: {0}", ex.Message), 3, verbosity);
+            WriteLog(string.Format("Exception: {0}", ex.Message), 2, verbosity);
         }
 
         public void WriteLog(string st, int depth, Verbosity verbosity)

@@ -92,7 +92,7 @@ namespace Britetec.Utilities
             GetVersionEx(ref osVersionInfo);
 
             if (osVersion.Version.Major < 6) return false;
-            if (osVersion.Version.Minor < 1) return false;
+            if (osVersion.Version.Major == 6 && osVersion.Version.Minor < 1) return false;
 
             // 3 == VER_NT_SERVER
             if (osVersionInfo.wProductType == 3)

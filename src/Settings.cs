@@ -6,7 +6,16 @@ namespace Britetec.Utilities
     {
         public bool AutoUpdate { get; set; }
         public bool DisableNotifications { get; set; }
-        public DateTime StartupTime { get; set; }
+        /// <summary>
+        /// Stored as UTC and handed back as local time, as LastChecked is, so 23:30 local reads back as 23:30 local
+        /// after the settings file is saved and loaded.
+        /// </summary>
+        private DateTime _startupTime;
+        public DateTime StartupTime
+        {
+            get { return _startupTime.ToLocalTime(); }
+            set { _startupTime = value.ToUniversalTime(); }
+        }
         public string LocationId { get; set; }
         /// <summary>
         /// Stored as UTC and handed back as local time, so a value set at 14:00 local reads back as

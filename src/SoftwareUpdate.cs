@@ -69,7 +69,7 @@ namespace Britetec.Utilities
             catch (System.Exception e)
             {
                 Log.WriteLog("Update List Error on " + softwareName + ": " + e.Message);
-                return null;
+                throw;
             }
             return updates;
         }

@@ -34,6 +34,7 @@ namespace Britetec.Utilities
                 try
                 {
                     var s = new JavaScriptSerializer().Deserialize<Settings>(textData);
+                    if (s == null) throw new InvalidDataException("Settings.json holds no settings");
                     Settings = s;
                 }
                 catch (Exception)

@@ -79,8 +79,9 @@ namespace Britetec.Utilities
         public static void AddElement(XmlDocument doc, XmlElement root, string name, string value)
         {
             // If the element already exists anywhere below root, its text is overwritten and it is
-            // then moved to be the last child of root.
+            // then moved to be the last child of root. A name equal to root's own adds a new child.
             XmlElement element = GetElement(root, name, true);
+            if (element == root) element = doc.CreateElement(name);
             element.InnerText = value;
             root.AppendChild(element);
         }

@@ -75,24 +75,39 @@ namespace Britetec.Utilities.Tests
         [Fact]
         public void SettingsAreDefaultedWhenAbsentThenReadFromSettingsJson()
         {
-            var updater = new UpdaterSettings();
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var updater = new UpdaterSettings();
 
-            Assert.True(updater.Settings.AutoUpdate);
-            Assert.Equal(DateTime.Today.AddHours(23.5), updater.Settings.StartupTime);
-            Assert.True(File.Exists(SettingsPath));
-            updater.Settings.AutoUpdate = false;
-            updater.SaveSettings();
-            Assert.False(new UpdaterSettings().Settings.AutoUpdate);
+                Assert.True(updater.Settings.AutoUpdate);
+                Assert.Equal(DateTime.Today.AddHours(23.5), updater.Settings.StartupTime);
+                Assert.True(File.Exists(SettingsPath));
+                updater.Settings.AutoUpdate = false;
+                updater.SaveSettings();
+                var read = new UpdaterSettings().Settings;
+                Assert.False(read.AutoUpdate);
+                Assert.Equal(DateTime.Today.AddHours(23.5), read.StartupTime);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
-        [Fact]
-        public void BrokenSettingsJsonIsReplacedByTheDefaults()
+        [Theory]
+        [InlineData("{not json")]
+        [InlineData("")]
+        public void BrokenSettingsJsonIsReplacedByTheDefaults(string text)
         {
-            File.WriteAllText(SettingsPath, "{not json");
+            File.WriteAllText(SettingsPath, text);
 
             Assert.True(new UpdaterSettings().Settings.AutoUpdate);
             Assert.Contains("\"AutoUpdate\":true", File.ReadAllText(SettingsPath));
-            Assert.Contains("Invalid settings, writing default settings - {not json", LogText());
+            Assert.Contains("Invalid settings, writing default settings - " + text, LogText());
         }
 
         [Fact]
