@@ -16,7 +16,7 @@ namespace Britetec.Utilities
             if (!Directory.Exists(Strings.UpdaterDirectory)) return new List<string>();
 
             var directories = Directory.GetDirectories(Strings.UpdaterDirectory)
-                .Where(directory => File.Exists($"{Strings.UpdaterDirectory}{Path.GetFileName(directory)}\\{"Computer.txt"}")).ToList();
+                .Where(directory => File.Exists($"{Strings.UpdaterDirectory}{Path.GetFileName(directory)}\\Computer.txt")).ToList();
 
             return directories.Select(d => Path.GetFileName(d)).ToList();
         }
@@ -40,7 +40,7 @@ namespace Britetec.Utilities
 
         public static string GetComputerId(string locationId)
         {
-            var file = $"{Strings.UpdaterDirectory}{locationId}\\{"Computer.txt"}";
+            var file = $"{Strings.UpdaterDirectory}{locationId}\\Computer.txt";
 
             return !File.Exists(file) ? string.Empty : File.ReadAllText(file).Trim();
         }

@@ -16,7 +16,7 @@ namespace Britetec.Utilities
 
         public UpdaterSettings()
         {
-            if (!File.Exists(string.Format("{0}{1}", Strings.UpdaterDirectory, "Settings.json")))
+            if (!File.Exists(string.Format("{0}{1}", Strings.UpdaterDirectory, Strings.SettingsFile)))
             {
                 // Defaults: auto-update on, notifications on, startup at 23:30 today, last checked
                 // now; the file is written at once so the next load finds it.
@@ -28,7 +28,7 @@ namespace Britetec.Utilities
             }
             else
             {
-                var textData = File.ReadAllText(string.Format("{0}{1}", Strings.UpdaterDirectory, "Settings.json"));
+                var textData = File.ReadAllText(string.Format("{0}{1}", Strings.UpdaterDirectory, Strings.SettingsFile));
                 // Only deserialization is guarded; a failure to read an existing file still throws
                 // out of the constructor.
                 try
@@ -70,7 +70,7 @@ namespace Britetec.Utilities
                 Log.WriteLog("--- Saving Settings ---");
                 var content = Serialize();
                 Log.WriteLog(string.Format("--- Settings: {0} ---", content));
-                File.WriteAllText(string.Format("{0}{1}", Strings.UpdaterDirectory, "Settings.json"), content);
+                File.WriteAllText(string.Format("{0}{1}", Strings.UpdaterDirectory, Strings.SettingsFile), content);
                 Log.WriteLog("--- Settings Saved ---");
             }
             catch (Exception e)
