@@ -62,7 +62,7 @@ namespace Britetec.Utilities
                     softwareName = assembly.Name;
                     var softwareUpdate = new SoftwareUpdate(assembly, softwareResponse);
 
-                    if (!softwareUpdate.CurrentVersion.ToLower().Equals(softwareUpdate.NextVersion.ToLower().ToLower()))
+                    if (!softwareUpdate.CurrentVersion.ToLower().Equals(softwareUpdate.NextVersion.ToLower()))
                         updates.Add(softwareUpdate);
                 }
             }

@@ -73,7 +73,7 @@ namespace Britetec.Utilities
         /// <param name="currentAssemblies">The current assemblies.</param>
         public static Result ReportAssemblies(TransactionLog log, string locationId, List<BritetecAssembly> currentAssemblies)
         {
-            var result = currentAssemblies.Select(c => new CurrentAssembly
+            var assemblies = currentAssemblies.Select(c => new CurrentAssembly
             {
                 CurrentVersion = c.CurrentVersion,
 
@@ -81,9 +81,8 @@ namespace Britetec.Utilities
                 SoftwareName = c.Name,
             });
 
-            var vtsTools1 = new VtsTools(log.ComputerId);
-            var result2 = vtsTools1.PostAssemblyLogDetails(result.ToList(), log.TransactionLogId);
-            return result2;
+            var vtsTools = new VtsTools(log.ComputerId);
+            return vtsTools.PostAssemblyLogDetails(assemblies.ToList(), log.TransactionLogId);
         }
 
         /// <summary>
@@ -109,8 +108,7 @@ namespace Britetec.Utilities
             var vtsTools = new VtsTools(computerId);
             try
             {
-                var transactionLog = vtsTools.PostTransactionLog(newTransactionLog);
-                return transactionLog;
+                return vtsTools.PostTransactionLog(newTransactionLog);
             }
             catch (ServiceStack.WebServiceException e)
             {
@@ -126,8 +124,7 @@ namespace Britetec.Utilities
         public static IList<SoftwareResponse> GetSoftwareForComputer(string computerId)
         {
             VtsTools vts = new VtsTools(computerId);
-            var result = vts.GetSoftwareForComputer(computerId);
-            return result;   
+            return vts.GetSoftwareForComputer(computerId);
         }
 
         /// <summary>

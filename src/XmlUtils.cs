@@ -64,8 +64,7 @@ namespace Britetec.Utilities
             XmlNodeList list = root.GetElementsByTagName(nodeName);
             if (list.Count > 0)
             {
-                var e1 = (XmlElement) list.Item(0);
-                return e1;
+                return (XmlElement) list.Item(0);
             }
             if (!createIt)
                 return null;
