@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading;
 using log4net;
-using Appender = log4net.Appender;
 using Layout = log4net.Layout;
 using System.Diagnostics;
 using log4net.Core;
@@ -107,17 +106,15 @@ namespace Britetec.Utilities
 
                 if (depth >= 0 && stackFrames.Length > depth)
                 {
-                    var methodBase = stackFrames[depth].GetMethod();
-
                     fullTrace = "\tTrace (";
                     fullTrace += Thread.CurrentThread.ManagedThreadId.ToString();
                     fullTrace += "): ";
                     var i = 0;
                     for (var t = depth; t < stackFrames.Length && i < 5; t++)
                     {
-                        methodBase = stackFrames[t].GetMethod();
+                        var methodBase = stackFrames[t].GetMethod();
                         fullTrace = fullTrace + methodBase.DeclaringType.FullName + "\t" +
-                                    (methodBase + "\t");
+                                    methodBase + "\t";
                         i++;
                     }
                 }
@@ -128,25 +125,25 @@ namespace Britetec.Utilities
                 }
 
                 //the actual writing bit
-                var newst = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + _sessionId.ToString() + "\t1\t" + st +
+                var entry = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "\t" + _sessionId.ToString() + "\t1\t" + st +
                             fullTrace;
 
                 switch(verbosity)
                 {
                     case Verbosity.Warn:
-                        _logger.Warn(newst);
+                        _logger.Warn(entry);
                         break;
                     case Verbosity.Debug:
-                        _logger.Debug(newst);
+                        _logger.Debug(entry);
                         break;
                     case Verbosity.Error:
-                        _logger.Error(newst);
+                        _logger.Error(entry);
                         break;
                     case Verbosity.Fatal:
-                        _logger.Fatal(newst);
+                        _logger.Fatal(entry);
                         break;
                     default:
-                        _logger.Info(newst);
+                        _logger.Info(entry);
                         break;
                 }
                 

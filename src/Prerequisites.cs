@@ -12,7 +12,7 @@ namespace Britetec.Utilities
             public int dwMinorVersion;
             public int dwBuildNumber;
             public int dwPlatformId;
-            [MarshalAsAttribute(UnmanagedType.ByValTStr, SizeConst = 128)]
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
             public string szCSDVersion;
             public short wServicePackMajor;
             public short wServicePackMinor;
